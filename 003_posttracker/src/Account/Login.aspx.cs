@@ -1,0 +1,44 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+
+
+using System.Data.SqlClient;
+using System.Web.Configuration;
+namespace posttracker.Account
+{
+    public partial class Login : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            RegisterHyperLink.NavigateUrl = "Register.aspx?ReturnUrl=" + HttpUtility.UrlEncode(Request.QueryString["ReturnUrl"]);
+        }
+
+        protected void LoginingUser(object sender, System.EventArgs e)
+        {
+            String UserPassword = "";
+            bool userFound = false;
+            using (SqlConnection Connection = new SqlConnection("Data Source=sqlhost.example\\SQLEXPRESS;Initial Catalog=posttrackerApi2.Models.posttracker_db;Integrated Security=True"))
+            {
+                Connection.Open();
+                SqlCommand cmd = new SqlCommand("Select UserName, Password From Users where UserName = @UserName", Connection);
+                cmd.Parameters.AddWithValue("@UserName", (object)LoginUser.UserName ?? DBNull.Value);
+                SqlDataReader objRearder = cmd.ExecuteReader();
+                if (objRearder.Read())
+                {
+                    UserPassword = (string)objRearder["Password"];
+                    userFound = true;
+                }
+                Connection.Close();
+            }
+            if (userFound && UserPassword == LoginUser.Password)
+            {
+                FormsAuthentication.SetAuthCookie(LoginUser.UserName, false);
+                LoginUser.InstructionText = string.Empty;
+                String redirect = "~/";
+                Response.Redirect(redirect);
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using posttracker.Classes;
+namespace posttracker.Controls
+{
+    public partial class ControlDisplyingData : System.Web.UI.UserControl
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+        protected void TextBox1_TextChanged(object sender, EventArgs e)
+        {
+            var number = new Loader();
+            Product one = null;
+            int trackNumber;
+            if (TextBox1.Text != "" && int.TryParse(TextBox1.Text, out trackNumber))
+            {
+                one = number.getData(trackNumber);
+            }
+            if (one != null)
+            {
+                var list = new List<Product>();
+                list.Add(one);
+                MyGrid.DataSource = list;
+                MyGrid.DataBind();
+            }
+        }
+    }
+}
