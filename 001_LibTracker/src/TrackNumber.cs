@@ -76,6 +76,26 @@ namespace LibTracker
 		}
 
 		/// <summary>
+		/// Те же записи в виде XML: номер и по элементу на каждую запись
+		/// </summary>
+		public XDocument GetXmlRecordsFromPostServices()
+		{
+			var rr = GetRecordsFromPostServices();
+			var xTrack = new XElement("TrackNumber", new XAttribute("Number", rr.TrackNumber));
+			foreach (PostRecord record in rr.Records)
+			{
+				xTrack.Add(new XElement("Record",
+					new XElement("Date", record.Date),
+					new XElement("PostServiceId", record.PostServiceId),
+					new XElement("PostServiceName", record.PostServiceName),
+					new XElement("Record", record.Record),
+					new XElement("CountryId", record.CountryId),
+					new XElement("CountryName", record.CountryName)));
+			}
+			return new XDocument(xTrack);
+		}
+
+		/// <summary>
 		/// Парсим HTML код страницы в соответствии с правилами биндинга почтового сервиса
 		/// </summary>
 		/// <param name="aRecords">Список записей, в котоый помещаются результаты из aHTMLCode</param>

@@ -22,7 +22,7 @@ namespace nUnitTests
 
 
         }
-        [Test]
+        [Test, Order(1)]
         public void TestRegisterUser()
         {
             //инцилиазция
@@ -35,7 +35,7 @@ namespace nUnitTests
             Assert.Greater(user.Id, 0);
 
         }
-        [Test]
+        [Test, Order(2)]
         public void TestGetUserByEmail()
         {
             //инцилиазция
@@ -48,7 +48,7 @@ namespace nUnitTests
 
 
         }
-        [Test]
+        [Test, Order(5)]
         public void TestDeleteUser()
         {
 
@@ -57,14 +57,14 @@ namespace nUnitTests
 
         }
 
-        [Test]
+        [Test, Order(3)]
         public void TestAuthUser()
         {
             var reg = new Registration();
             Assert.True(reg.ValidateUser("testuser@mail.example", "1234"));
         }
 
-        [Test]
+        [Test, Order(4)]
         public void TestGetUser()
         {
             var reg = new Registration();

@@ -19,7 +19,7 @@ namespace posttracker.Account
         {
             String UserPassword = "";
             bool userFound = false;
-            using (SqlConnection Connection = new SqlConnection("Data Source=sqlhost.example\\SQLEXPRESS;Initial Catalog=posttrackerApi2.Models.posttracker_db;Integrated Security=True"))
+            using (SqlConnection Connection = new SqlConnection(WebConfigurationManager.ConnectionStrings["posttracker_db"].ConnectionString))
             {
                 Connection.Open();
                 SqlCommand cmd = new SqlCommand("Select UserName, Password From Users where UserName = @UserName", Connection);

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Xml.Linq;
+using System.Web;
+using System.Web.Security;
 
 using System.Web.Configuration;
 
@@ -88,11 +90,11 @@ namespace posttracker.Classes
 
         public static bool isLogged()
         {
-           return true;
+           return HttpContext.Current.User.Identity.IsAuthenticated;
         }
         public static int GetUserID()
         {
-            return 1;
+            return ((User)Membership.GetUser()).Id;
         }
 
         public static IList<TrackNumbers> GetGuestTrackNumbersInfo(string aTrackNumber, int aCountryDestanationID)

@@ -32,7 +32,7 @@ namespace posttracker.Classes
             pEnablePasswordReset = true;
         }
 
-        public void Initialize(string name, NameValueCollection config)
+        public override void Initialize(string name, NameValueCollection config)
         {
             if (config == null)
                 throw new ArgumentNullException("config");
@@ -44,6 +44,7 @@ namespace posttracker.Classes
                 config.Remove("description");
                 config.Add("description", "API Membership provider");
             }
+            base.Initialize(name, config);
             pApplicationName = GetConfigValue(config["applicationName"],
                                                     System.Web.Hosting.HostingEnvironment.ApplicationVirtualPath);
             pMaxInvalidPasswordAttempts = System.Convert.ToInt32(
@@ -215,7 +216,7 @@ namespace posttracker.Classes
                     throw new ProviderException("Generated password incorrect.");
                 }
                 var oldPassword = GetPassword(name, "");
-                if (ChangePassword(name, oldPassword, EncryptPassword(newPassword)))
+                if (reg.ChangePassword(name, oldPassword, EncryptPassword(newPassword)))
                 {
                     return newPassword;
                 }
@@ -230,7 +231,7 @@ namespace posttracker.Classes
 
         public override bool ChangePassword(string name, string oldPassword, string newPassword)
         {
-            return reg.ChangePassword(name, oldPassword, newPassword);
+            return reg.ChangePassword(name, EncryptPassword(oldPassword), EncryptPassword(newPassword));
         }
 
         public override string GetPassword(string name, string answer)
