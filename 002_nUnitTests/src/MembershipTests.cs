@@ -44,7 +44,8 @@ namespace nUnitTests
             Assert.AreEqual(new[] { first }, byEmail.Select(u => u.UserName));
             Assert.AreEqual(second, Membership.GetUserNameByEmail(second + "@mail.example"));
             var user = (User)Membership.GetUser(first);
-            Assert.AreEqual(user.Id, ((User)Membership.Provider.GetUser(user.Id, false)).Id);
+            Assert.AreEqual(first, user.UserName);
+            Assert.AreEqual(first, Membership.Provider.GetUser(user.Id, false).UserName);
         }
 
         [Test]

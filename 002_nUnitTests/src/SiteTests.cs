@@ -73,7 +73,7 @@ namespace nUnitTests
             var user = new Browser();
             Register(user, "RegisterUser$", "secret1");
             page = user.Submit(user.Open(""), "Default.aspx", "TrackNumberBox", "RA123456785CN", "CountryList", "2", "TrackButton", "Отследить");
-            Assert.That(page.Substring(page.IndexOf(MyTracks)), Does.Contain("RA123456785CN").And.Contain("SHANGHAI EMS"));
+            Assert.That(page.Substring(page.IndexOf(MyTracks)), Does.Contain("RA123456785CN").And.Contain("SHANGHAI EMS").And.Not.Contain("rf094887335sg"));
         }
 
         [Test]

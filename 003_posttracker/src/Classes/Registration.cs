@@ -212,6 +212,7 @@ namespace posttracker.Classes
                         var userResponse = (User)JsonConvert.DeserializeObject(response, typeof(User));
                         if (httpResponse.IsSuccessStatusCode && userResponse != null)
                         {
+                            userResponse.SetUserName(userResponse.UserNameTransfered);
                             return userResponse;
                         }
                         return null;
@@ -250,6 +251,7 @@ namespace posttracker.Classes
                         var userResponse = (User)JsonConvert.DeserializeObject(response, typeof(User));
                         if (httpResponse.IsSuccessStatusCode && userResponse != null)
                         {
+                            userResponse.SetUserName(userResponse.UserNameTransfered);
                             return userResponse;
                         }
                         return null;
