@@ -168,6 +168,7 @@ namespace LibTracker
 
 					// 3. Заполняем PostRecord
 					PostRecord postRecord = new PostRecord();
+					DateTime parsedDate;
 
 					// 3.1 . Парсим дату
 					Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Определяем дату", _threadNum));
@@ -208,10 +209,11 @@ namespace LibTracker
 										string.Empty;
 							}
 
-							// DateTime.Parse uses the current culture, so the joined text must
-							// match its date order; text that does not parse throws and ends the
-							// whole call.
-							postRecord.Date = DateTime.Parse(date);
+							// DateTime.TryParse uses the current culture, so the joined text must
+							// match its date order; text that does not parse leaves the date at
+							// DateTime.MinValue.
+							DateTime.TryParse(date, out parsedDate);
+							postRecord.Date = parsedDate;
 						}
 						else
 						{
@@ -222,7 +224,8 @@ namespace LibTracker
 								//выставим соответствующую группу как Current
 								int numSe = Convert.ToInt32(aPostServiceInfo.DateSe);
 								string date = matchEach.Groups[numSe].Value;
-								postRecord.Date = DateTime.Parse(date);
+								DateTime.TryParse(date, out parsedDate);
+								postRecord.Date = parsedDate;
 							}
 							else
 							{
@@ -231,8 +234,9 @@ namespace LibTracker
 								foreach (Match mm in collection)
 								{
 									// Only the first hit of the date pattern is used; with none,
-									// Date stays DateTime.MinValue.
-									postRecord.Date = DateTime.Parse(mm.Value);
+									// or with one that does not parse, Date stays DateTime.MinValue.
+									DateTime.TryParse(mm.Value, out parsedDate);
+									postRecord.Date = parsedDate;
 									break;
 								}
 

@@ -41,9 +41,10 @@ namespace LibTracker
 				TaskList.Add(new ResultAsync { AsyncRes = result, Delegate = getDel });
 			}
 			Debug.WriteLine("Ожидаем завершения всех потоков");
-			// WaitAll accepts at most 64 handles, so more than 64 track numbers throw here; an
-			// empty input also throws, since the array is empty.
-			WaitHandle.WaitAll(doneEvents.ToArray());
+			// Each event is waited for in turn, so any number of track numbers, none included, is
+			// taken.
+			foreach (ManualResetEvent doneEvent in doneEvents)
+				doneEvent.WaitOne();
 			Debug.WriteLine("Получаем результаты из потоков");
 			foreach (ResultAsync done in TaskList)
 			{
@@ -52,6 +53,8 @@ namespace LibTracker
 				var newRec = done.Delegate.EndInvoke(done.AsyncRes);
 				listOfRecords.Add(newRec);
 			}
+			foreach (ManualResetEvent doneEvent in doneEvents)
+				doneEvent.Dispose();
 			return listOfRecords;
 		}
 

@@ -69,9 +69,10 @@ namespace LibTracker
             IList<PostServiceInfo> l_filterMask = SericesInfoInList(filterMask);
 
 
-            // Reassigning filterMask is safe only because the mask query was already materialized
-            // into l_filterMask; both are lazy until enumerated.
-            filterMask = services.Where(e =>
+            // Reassigning filterMask is safe because the mask query was already materialized
+            // into l_filterMask and Except keeps the mask query it was given; both are lazy until
+            // enumerated. Services that the mask already picked are left out here.
+            filterMask = services.Except(filterMask).Where(e =>
             {
                 string trackNumberReg = (e.Attribute("countryid") != null) ? e.Attribute("countryid").Value : String.Empty;
 
@@ -82,8 +83,7 @@ namespace LibTracker
 
             IList<PostServiceInfo> l_filterCountryId = SericesInfoInList(filterMask);
 
-            // No duplicates are removed: a service matching both the mask and the country appears
-            // twice in the result.
+            // A service matching both the mask and the country appears once, among the mask's.
             return l_filterMask.Concat(l_filterCountryId);
 
 

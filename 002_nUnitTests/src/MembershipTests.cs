@@ -72,6 +72,7 @@ namespace nUnitTests
             Assert.True(Membership.ValidateUser(name, "first1"));
             Assert.False(Membership.ValidateUser(name, "wrong1"));
 
+            // Password retrieval is off in App.config, as in Web.config; a reset doesn't need it.
             string reset = Membership.Provider.ResetPassword(name, null);
             Assert.That(reset.Length, Is.GreaterThanOrEqualTo(6));
             Assert.True(Membership.ValidateUser(name, reset));

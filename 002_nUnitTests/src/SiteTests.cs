@@ -22,13 +22,13 @@ namespace nUnitTests
         [Test]
         public void TestLogInBySqlAndByProvider()
         {
-            // The seeded admin's password is stored as typed, so only Login.aspx's SQL check accepts it.
+            // Login.aspx's SQL check compares the stored hash with the typed password's hash.
             var admin = new Browser();
             string page = admin.Submit(admin.Open("Account/Login.aspx"), "Account/Login.aspx",
                 "LoginUser$UserName", "admin", "LoginUser$Password", "admin123", "LoginUser$LoginButton", "Log In");
             Assert.That(page, Does.Contain(MyTracks).And.Contain("rf094887335sg"));
 
-            // An account registered through the site has a hashed password: the provider checks it.
+            // The home page's log-in box leaves the check to the provider.
             string name = Register(new Browser(), "RegisterBox$RegisterUser$", "secret1");
             var user = new Browser();
             page = user.Open("");
@@ -46,7 +46,7 @@ namespace nUnitTests
             var browser = new Browser();
             Assert.That(browser.Open("Account/ChangePassword.aspx"), Does.Contain("LoginUser$UserName"));
 
-            string name = Register(browser, "RegisterUser$", "secret1");
+            string name = Register(browser, "RegisterUser$", "secret1", "http://example.com/");
             const string form = "ChangeUserPassword$ChangePasswordContainerID$";
             string page = browser.Submit(browser.Open("Account/ChangePassword.aspx"), "Account/ChangePassword.aspx",
                 form + "CurrentPassword", "secret1", form + "NewPassword", "secret2", form + "ConfirmNewPassword", "secret2",
@@ -82,6 +82,9 @@ namespace nUnitTests
             var browser = new Browser();
             string page = browser.Submit(browser.Open(""), "Default.aspx", "DisplyingData$TextBox1", "2", "DisplyingData$Button1", "Найти");
             Assert.That(page, Does.Contain("<td>SHANGHAI EMS</td>").And.Contain("<td>RA123456785CN</td>"));
+            // A number that finds no track empties the grid.
+            page = browser.Submit(page, "Default.aspx", "DisplyingData$TextBox1", "99", "DisplyingData$Button1", "Найти");
+            Assert.That(page, Does.Not.Contain("<td>SHANGHAI EMS</td>"));
         }
 
         [Test]
@@ -92,11 +95,11 @@ namespace nUnitTests
 
         /// <summary>
         /// Registers a new account with the CreateUserWizard whose fields start with the prefix, on the page
-        /// that holds it; the browser is signed in afterwards.
+        /// that holds it (Register.aspx with the return address); the browser is signed in afterwards.
         /// </summary>
-        private static string Register(Browser browser, string prefix, string password)
+        private static string Register(Browser browser, string prefix, string password, string returnUrl = "")
         {
-            string path = prefix.StartsWith("RegisterBox") ? "Default.aspx" : "Account/Register.aspx";
+            string path = prefix.StartsWith("RegisterBox") ? "Default.aspx" : "Account/Register.aspx?ReturnUrl=" + HttpUtility.UrlEncode(returnUrl);
             string name = "pt" + Guid.NewGuid().ToString("N").Substring(0, 10);
             string page = browser.Open(path);
             string step = Regex.Match(page, "name=\"" + Regex.Escape(prefix) + "(ctl\\d+)\\$UserName\"").Groups[1].Value;
@@ -104,7 +107,8 @@ namespace nUnitTests
             string field = prefix + step + "$";
             page = browser.Submit(page, path, field + "UserName", name, field + "Password", password,
                 field + "ConfirmPassword", password, field + "Email", name + "@mail.example", next, "Create User");
-            Assert.That(browser.Open(""), Does.Contain(MyTracks));
+            // Register.aspx goes on to the home page when the return address is empty or off this site.
+            Assert.That(path == "Default.aspx" ? browser.Open("") : page, Does.Contain(MyTracks));
             return name;
         }
 

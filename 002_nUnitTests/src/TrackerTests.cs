@@ -36,6 +36,12 @@ namespace nUnitTests
             Assert.AreEqual(2, records[0].PostServiceId);
             Assert.AreEqual(new System.DateTime(2012, 7, 13), records[0].Date);
             Assert.AreEqual("Получение отправления в учреждение обмена, исход", records[0].Record);
+
+            // Any count of numbers, none or more than 64, is taken (here of a form and a country that no
+            // service knows).
+            Assert.IsEmpty(new TrakNumbers().CheckTrackNumbers(new List<DataInput>()));
+            var many = Enumerable.Repeat(new DataInput { TrackNumber = "LZ123456789US", CountryDestanationID = 3 }, 65);
+            Assert.AreEqual(65, new TrakNumbers().CheckTrackNumbers(many).Count);
         }
 
         [Test]
@@ -60,14 +66,20 @@ namespace nUnitTests
                 // An info pattern that doesn't parse.
                 new PostServiceInfo { Id = 8, Url = "http://127.0.0.1:5090/by/[TRACKNO]", Info = "(", InfoSes = "1", DateSe = "1", DateDlm = "" },
                 // The date found by a pattern run over the match.
-                new PostServiceInfo { Url = "http://127.0.0.1:5090/by/[TRACKNO]", Name = "by", Info = "<tr>(.*)</tr>", InfoSes = "1", DateSe = @"\d{4}-\d{2}-\d{2}", DateDlm = "" });
+                new PostServiceInfo { Url = "http://127.0.0.1:5090/by/[TRACKNO]", Name = "by", Info = "<tr>(.*)</tr>", InfoSes = "1", DateSe = @"\d{4}-\d{2}-\d{2}", DateDlm = "" },
+                // Dates joined as "20120801", which no culture parses: the records come without one.
+                new PostServiceInfo { Id = 9, Url = "http://127.0.0.1:5090/by/[TRACKNO]", Info = @"<td>(\d{4})-(\d{2})-(\d{2})</td>", InfoSes = "1", DateSe = "1;2;3;", DateDlm = "" });
+            var done = new ManualResetEvent(false);
 
-            var records = new TrackNumber(services, new ManualResetEvent(false)).GetRecordsFromPostServices().Records;
+            var records = new TrackNumber(services, done).GetRecordsFromPostServices().Records;
 
-            Assert.AreEqual(2, records.Count);
+            Assert.AreEqual(4, records.Count);
             Assert.AreEqual(-1, records[0].PostServiceId);
             Assert.AreEqual(new System.DateTime(2012, 8, 1), records[0].Date);
             Assert.AreEqual(new System.DateTime(2012, 8, 2), records[1].Date);
+            Assert.AreEqual(System.DateTime.MinValue, records[3].Date);
+            Assert.AreEqual("2012", records[3].Record);
+            Assert.True(done.WaitOne(0));
         }
 
         [Test]
@@ -82,8 +94,8 @@ namespace nUnitTests
                 "</servlst></trackchecker.services>");
 
             // An invalid mask is skipped, a missing one matches every number, and a service that the
-            // mask and the country both pick comes twice.
-            Assert.AreEqual(new int?[] { 2, 3, 2 }, dataSet.GetPostServices().Select(s => s.Id));
+            // mask and the country both pick comes once.
+            Assert.AreEqual(new int?[] { 2, 3 }, dataSet.GetPostServices().Select(s => s.Id));
         }
 
         private class DataSet : IPostDataSet

@@ -32,7 +32,7 @@ namespace posttracker.Account
                 }
                 Connection.Close();
             }
-            if (userFound && UserPassword == LoginUser.Password)
+            if (userFound && UserPassword == ((Classes.WebApiMembershipProvider)Membership.Provider).EncryptPassword(LoginUser.Password))
             {
                 FormsAuthentication.SetAuthCookie(LoginUser.UserName, false);
                 LoginUser.InstructionText = string.Empty;

@@ -19,7 +19,8 @@ namespace posttracker.Account
             FormsAuthentication.SetAuthCookie(RegisterUser.UserName, false /* createPersistentCookie */);
 
             string continueUrl = RegisterUser.ContinueDestinationPageUrl;
-            if (String.IsNullOrEmpty(continueUrl))
+            // Only a path on this site is followed; any other address goes to the home page.
+            if (String.IsNullOrEmpty(continueUrl) || !continueUrl.StartsWith("/") || continueUrl.StartsWith("//") || continueUrl.StartsWith("/\\"))
             {
                 continueUrl = "~/";
             }

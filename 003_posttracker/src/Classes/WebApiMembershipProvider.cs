@@ -215,7 +215,7 @@ namespace posttracker.Classes
                 {
                     throw new ProviderException("Generated password incorrect.");
                 }
-                var oldPassword = GetPassword(name, "");
+                var oldPassword = GetPassword(name);
                 if (reg.ChangePassword(name, oldPassword, EncryptPassword(newPassword)))
                 {
                     return newPassword;
@@ -344,8 +344,8 @@ namespace posttracker.Classes
 
         protected override byte[] EncryptPassword(byte[] password)
         {
-            var sha512 = new SHA512Managed();
-            return sha512.ComputeHash(password);
+            using (var sha512 = new SHA512Managed())
+                return sha512.ComputeHash(password);
         }
         #endregion
     }

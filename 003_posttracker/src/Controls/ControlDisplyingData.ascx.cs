@@ -26,6 +26,11 @@ namespace posttracker.Controls
                 MyGrid.DataSource = list;
                 MyGrid.DataBind();
             }
+            else
+            {
+                MyGrid.DataSource = null;
+                MyGrid.DataBind();
+            }
         }
     }
 }
