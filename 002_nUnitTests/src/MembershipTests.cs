@@ -72,7 +72,9 @@ namespace nUnitTests
             Assert.True(Membership.ValidateUser(name, "first1"));
             Assert.False(Membership.ValidateUser(name, "wrong1"));
 
-            // Password retrieval is off in App.config, as in Web.config; a reset doesn't need it.
+            // The provider takes its settings from App.config, as from Web.config: passwords hashed and
+            // retrieval off, which a reset doesn't need.
+            Assert.AreEqual(MembershipPasswordFormat.Hashed, Membership.Provider.PasswordFormat);
             string reset = Membership.Provider.ResetPassword(name, null);
             Assert.That(reset.Length, Is.GreaterThanOrEqualTo(6));
             Assert.True(Membership.ValidateUser(name, reset));
