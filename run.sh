@@ -33,7 +33,7 @@ start() {
     mkdir -p "$RUN/tmp"
     (cd stubs && exec mono bin/Debug/net48/Stubs.exe data) >"$RUN/stubs.log" 2>&1 &
     echo $! >"$RUN/stubs.pid"
-    fastcgi-mono-server4 /applications=/:"$ROOT/003_posttracker/src/" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
+    fastcgi-mono-server4 /applications=/:"$ROOT/posttracker/src/" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
     echo $! >"$RUN/fastcgi.pid"
     cat >"$RUN/nginx.conf" <<CONF
 worker_processes 1;
@@ -48,7 +48,7 @@ http {
     server {
         listen 127.0.0.1:8080;
         charset utf-8;
-        root $ROOT/003_posttracker/src;
+        root $ROOT/posttracker/src;
         location / {
             index Default.aspx;
             fastcgi_index Default.aspx;
