@@ -54,13 +54,13 @@ namespace LibTracker
 			
 			IEnumerable<PostServiceInfo> listPostServices = DataSource.GetPostServices();
 
-			IList<PostRecord> listPostRecors = new List<PostRecord>();
+			IList<PostRecord> listPostRecords = new List<PostRecord>();
 
 			int i = 0;
 			foreach (PostServiceInfo postServiceInfo in listPostServices)
 			{
 				Debug.WriteLine(string.Format("Поток {0}: Метод ResultRequestFromPostService: Вызываем ParseHTML {1}", _threadNum , i++));
-				ParseHTML(listPostRecors, postServiceInfo);
+				ParseHTML(listPostRecords, postServiceInfo);
 			}
 
 			
@@ -69,10 +69,10 @@ namespace LibTracker
 			// so a waiter can wake before the return value exists; EndInvoke must still be called
 			// to collect it.
 			_doneEvent.Set();
-			var rr = new ResultRequestFromPostService();
-			rr.Records = listPostRecors;
-			rr.TrackNumber = DataSource.TrackNumber;
-			return rr;
+			var result = new ResultRequestFromPostService();
+			result.Records = listPostRecords;
+			result.TrackNumber = DataSource.TrackNumber;
+			return result;
 		}
 
 		/// <summary>
@@ -80,9 +80,9 @@ namespace LibTracker
 		/// </summary>
 		public XDocument GetXmlRecordsFromPostServices()
 		{
-			var rr = GetRecordsFromPostServices();
-			var xTrack = new XElement("TrackNumber", new XAttribute("Number", rr.TrackNumber));
-			foreach (PostRecord record in rr.Records)
+			var result = GetRecordsFromPostServices();
+			var xTrack = new XElement("TrackNumber", new XAttribute("Number", result.TrackNumber));
+			foreach (PostRecord record in result.Records)
 			{
 				xTrack.Add(new XElement("Record",
 					new XElement("Date", record.Date),
@@ -104,7 +104,7 @@ namespace LibTracker
 		{
 			Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Вход", _threadNum));
 
-			// 1. Формируем строку
+			// Формируем строку
 			Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Формируем строку запроса", _threadNum));
 			string webRequest = string.Empty;
 			// With Postflds the marker is replaced only in the query part and appended after "?"
@@ -122,17 +122,17 @@ namespace LibTracker
 
 			Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Получаем HTML код", _threadNum));
 			//отправляем GET-запрос и получаем ответ
-			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(webRequest);
+			WebRequest req = WebRequest.Create(webRequest);
 
 			string strPostBody;
 			try
 			{
 				// A service that fails with WebException adds no records; the other services in
 				// the list still run.
-				using (var stream1 = (HttpWebResponse)req.GetResponse())
+				using (var response = req.GetResponse())
 				{
 					//это, что пришло
-					StreamReader sr = new StreamReader(stream1.GetResponseStream(), Encoding.GetEncoding("utf-8"));
+					StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
 					strPostBody = sr.ReadToEnd();
 				}
 			}
@@ -143,17 +143,17 @@ namespace LibTracker
 				return;
 			}
 
-			// 2. Парсим
+			// Парсим
 			Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Находим совпадения (парсим)", _threadNum));
-			// суть парсинга в том, что потом извлечем из поля Current переменной MatchCollection collectioMatches нужное нам значение
-			MatchCollection collectioMatches = null;
+			// суть парсинга в том, что потом извлечем из поля Current переменной MatchCollection collectionMatches нужное нам значение
+			MatchCollection collectionMatches = null;
 			// Without an Info pattern, or with a pattern that fails to parse, the service gives no
 			// records.
 			if (aPostServiceInfo.Info != null)
 			{
 				try
 				{
-					collectioMatches = Regex.Matches(strPostBody, aPostServiceInfo.Info, RegexOptions.IgnoreCase);
+					collectionMatches = Regex.Matches(strPostBody, aPostServiceInfo.Info, RegexOptions.IgnoreCase);
 				}
 				catch(Exception ex)
 				{
@@ -161,16 +161,16 @@ namespace LibTracker
 				}
 			}
 
-			if (collectioMatches != null)
+			if (collectionMatches != null)
 			{
-				foreach (Match matchEach in collectioMatches)
+				foreach (Match matchEach in collectionMatches)
 				{
 
-					// 3. Заполняем PostRecord
+					// Заполняем PostRecord
 					PostRecord postRecord = new PostRecord();
 					DateTime parsedDate;
 
-					// 3.1 . Парсим дату
+					// Парсим дату
 					Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Определяем дату", _threadNum));
 					if (aPostServiceInfo.DateSe != null &&
 						aPostServiceInfo.DateDlm != null)
@@ -187,16 +187,16 @@ namespace LibTracker
 							int[] numSe = new int[count];
 							string date = aPostServiceInfo.DateSe;
 							int i = 0;
-							int indexSlash = 0;
+							int indexSemicolon = 0;
 							//1;2;
 							do
 							{
 								// The condition tests the original DateSe, not the remaining text,
 								// so it always takes date.IndexOf(';'); a last index with no ';'
 								// would make Substring throw.
-								indexSlash = aPostServiceInfo.DateSe.IndexOf(';') >= 0 ? date.IndexOf(';') : date.Length;   // optional   
-								numSe[i] = int.Parse(date.Substring(0, indexSlash));
-								date = date.Remove(0, indexSlash + 1);
+								indexSemicolon = aPostServiceInfo.DateSe.IndexOf(';') >= 0 ? date.IndexOf(';') : date.Length;   // optional   
+								numSe[i] = int.Parse(date.Substring(0, indexSemicolon));
+								date = date.Remove(0, indexSemicolon + 1);
 								i++;
 							} while (i < count && date.Length != 0);
 
@@ -245,7 +245,7 @@ namespace LibTracker
 						}
 					}
 
-					// 3. 2 . Находим время события
+					// Находим время события
 					Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Определяем время события", _threadNum));
 
 					Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Определяем id и наименование PostService", _threadNum));
@@ -253,7 +253,7 @@ namespace LibTracker
 					postRecord.PostServiceId = aPostServiceInfo.Id.HasValue ? aPostServiceInfo.Id.Value : -1;
 					postRecord.PostServiceName = aPostServiceInfo.Name;
 
-					// 3.4. Тело записи
+					// Тело записи
 
 					Debug.WriteLine(string.Format("Поток {0}: Метод ParseHTML: Определяем тело записи", _threadNum));
 					if (aPostServiceInfo.InfoSes != null)
@@ -265,25 +265,25 @@ namespace LibTracker
 							//посчтитаем точки с запятыми
 							int count = Regex.Matches(aPostServiceInfo.InfoSes, ";").Count;
 							int[] numSe = new int[count];
-							string date = aPostServiceInfo.InfoSes;
+							string record = aPostServiceInfo.InfoSes;
 							int i = 0;
-							int indexSlash = 0;
+							int indexSemicolon = 0;
 							do
 							{
-								indexSlash = aPostServiceInfo.InfoSes.IndexOf(';') >= 0 ? date.IndexOf(';') : date.Length;   // optional   
-								numSe[i] = int.Parse(date.Substring(0, indexSlash));
-								date = date.Remove(0, indexSlash + 1);
+								indexSemicolon = aPostServiceInfo.InfoSes.IndexOf(';') >= 0 ? record.IndexOf(';') : record.Length;   // optional   
+								numSe[i] = int.Parse(record.Substring(0, indexSemicolon));
+								record = record.Remove(0, indexSemicolon + 1);
 								i++;
-							} while (i < count && date.Length != 0);
+							} while (i < count && record.Length != 0);
 
-							date = string.Empty;
+							record = string.Empty;
 							for (int j = 0; j < numSe.Length; j++)
 							{
 								// Each group value is followed by a space, so the record text
 								// always ends with a trailing space.
-								date = date + matchEach.Groups[numSe[j]].Value + " ";
+								record = record + matchEach.Groups[numSe[j]].Value + " ";
 							}
-							postRecord.Record = date;
+							postRecord.Record = record;
 						}
 						else
 						{

@@ -26,14 +26,12 @@ namespace LibTracker
 			Debug.WriteLine("Начинаем перебирать трэк номера");
 			foreach (var entity in aListOfTrackNumbers)
 			{
-				string track = entity.TrackNumber;
-				int countryId = entity.CountryDestanationID;
 				// Use local variable.
 				ManualResetEvent evnt = new ManualResetEvent(false);
 				doneEvents.Add(evnt);
 				// Each track number gets its own data set and event, so the lookups share no
 				// lists.
-				TrackNumber trackNumber = new TrackNumber(new XMLDataSet(track, countryId.ToString(), path), evnt);
+				TrackNumber trackNumber = new TrackNumber(new XMLDataSet(entity.TrackNumber, entity.CountryDestanationID.ToString(), path), evnt);
 				GetRecordsFromPostServicesDelegate getDel = trackNumber.GetRecordsFromPostServices;
 				Debug.WriteLine("Запускаем на выполнение поток");
 				// Each lookup runs on the thread pool through the delegate's BeginInvoke.
@@ -50,8 +48,7 @@ namespace LibTracker
 			{
 				// Results come back in input order; an exception raised in a lookup is rethrown
 				// here.
-				var newRec = done.Delegate.EndInvoke(done.AsyncRes);
-				listOfRecords.Add(newRec);
+				listOfRecords.Add(done.Delegate.EndInvoke(done.AsyncRes));
 			}
 			foreach (ManualResetEvent doneEvent in doneEvents)
 				doneEvent.Dispose();

@@ -66,7 +66,7 @@ namespace LibTracker
             //  then from all services 
             // get particular for country destantion services = attribute "countryid" == <code of country destantion>
             #endregion
-            IList<PostServiceInfo> l_filterMask = SericesInfoInList(filterMask);
+            IList<PostServiceInfo> l_filterMask = ServicesInfoInList(filterMask);
 
 
             // Reassigning filterMask is safe because the mask query was already materialized
@@ -74,14 +74,14 @@ namespace LibTracker
             // enumerated. Services that the mask already picked are left out here.
             filterMask = services.Except(filterMask).Where(e =>
             {
-                string trackNumberReg = (e.Attribute("countryid") != null) ? e.Attribute("countryid").Value : String.Empty;
+                string countryId = (e.Attribute("countryid") != null) ? e.Attribute("countryid").Value : String.Empty;
 
                 // Ordinal, case-sensitive string comparison: "7" and "07" do not match. A null
                 // CountryDestanationID throws here.
-                return trackNumberReg.Equals(CountryDestanationID);
+                return countryId.Equals(CountryDestanationID);
             });
 
-            IList<PostServiceInfo> l_filterCountryId = SericesInfoInList(filterMask);
+            IList<PostServiceInfo> l_filterCountryId = ServicesInfoInList(filterMask);
 
             // A service matching both the mask and the country appears once, among the mask's.
             return l_filterMask.Concat(l_filterCountryId);
@@ -91,7 +91,7 @@ namespace LibTracker
 
         // In-depth XML analysis = reads all attributes of each service element from xml 
         // fill them to container = List<PostServiceInfo>
-        private IList<PostServiceInfo> SericesInfoInList(IEnumerable<XElement> aActiveServices)
+        private IList<PostServiceInfo> ServicesInfoInList(IEnumerable<XElement> aActiveServices)
         {
             IList<PostServiceInfo> ret = new List<PostServiceInfo>();
             foreach (var servelement in aActiveServices)
