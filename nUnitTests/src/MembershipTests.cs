@@ -7,7 +7,7 @@ using NUnit.Framework;
 namespace nUnitTests
 {
     /// <summary>
-    /// Account jobs through the membership provider named by the config, as ASP.NET calls it, against the
+    /// Account operations through the membership provider named by the config, as ASP.NET calls it, against the
     /// API stand-in. Each test makes accounts of its own.
     /// </summary>
     public class MembershipTests

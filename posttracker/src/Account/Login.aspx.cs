@@ -24,10 +24,10 @@ namespace posttracker.Account
                 Connection.Open();
                 SqlCommand cmd = new SqlCommand("Select UserName, Password From Users where UserName = @UserName", Connection);
                 cmd.Parameters.AddWithValue("@UserName", (object)LoginUser.UserName ?? DBNull.Value);
-                SqlDataReader objRearder = cmd.ExecuteReader();
-                if (objRearder.Read())
+                SqlDataReader reader = cmd.ExecuteReader();
+                if (reader.Read())
                 {
-                    UserPassword = (string)objRearder["Password"];
+                    UserPassword = (string)reader["Password"];
                     userFound = true;
                 }
                 Connection.Close();
@@ -36,8 +36,7 @@ namespace posttracker.Account
             {
                 FormsAuthentication.SetAuthCookie(LoginUser.UserName, false);
                 LoginUser.InstructionText = string.Empty;
-                String redirect = "~/";
-                Response.Redirect(redirect);
+                Response.Redirect("~/");
             }
         }
     }

@@ -62,8 +62,7 @@ namespace posttracker.Classes
 
                 if (response.IsSuccessStatusCode)
                 {
-                    Product product = response.Content.ReadAsAsync<Product>().Result;
-                    return product;
+                    return response.Content.ReadAsAsync<Product>().Result;
                 }
 
                 else
@@ -100,10 +99,10 @@ namespace posttracker.Classes
         public static IList<TrackNumbers> GetGuestTrackNumbersInfo(string aTrackNumber, int aCountryDestanationID)
         {
             LibTracker.TrakNumbers trackNumbers = new LibTracker.TrakNumbers();
-            var data1 = new List<LibTracker.DataInput>() { 
+            var dataInputs = new List<LibTracker.DataInput>() { 
                           new LibTracker.DataInput { TrackNumber = aTrackNumber, CountryDestanationID = aCountryDestanationID } 
                         };
-            var tracksinfo = trackNumbers.CheckTrackNumbers(data1);
+            var tracksinfo = trackNumbers.CheckTrackNumbers(dataInputs);
             var tracks = new List<TrackNumbers>();
             foreach (var item in tracksinfo)
             {

@@ -313,15 +313,12 @@ namespace posttracker.Classes
                 {
                     client.BaseAddress = WebConfigurationManager.AppSettings["apiUrl"];
                     var reqcol = new RequestCollection();
-                    reqcol.datetime = (timeFrom);
-                    var json = JsonConvert.SerializeObject(
-                    reqcol);
+                    reqcol.datetime = timeFrom;
+                    var json = JsonConvert.SerializeObject(reqcol);
 
                     var response = client.UploadString("api/user/getnumberofusersonline/", json);
 
-                    var httpResponse = (int)JsonConvert.DeserializeObject(response, typeof(int));
-
-                    return httpResponse;
+                    return (int)JsonConvert.DeserializeObject(response, typeof(int));
                 }
                 catch (WebException)
                 {
@@ -388,7 +385,6 @@ namespace posttracker.Classes
                     var httpResponse = (HttpResponseMessage)JsonConvert.DeserializeObject(response, typeof(HttpResponseMessage));
                     if (httpResponse.IsSuccessStatusCode)
                     {
-                        var userResponse = (User)JsonConvert.DeserializeObject(response, typeof(User));
                         return true;
                     }
                 }

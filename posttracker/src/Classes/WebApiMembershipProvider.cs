@@ -59,13 +59,13 @@ namespace posttracker.Classes
                 GetConfigValue(config["requiresQuestionAndAnswer"], "false"));
             pRequiresUniqueEmail = System.Convert.ToBoolean(
                 GetConfigValue(config["requiresUniqueEmail"], "true"));
-            var temp_format = config["passwordFormat"];
-            if (temp_format == null)
+            var passwordFormat = config["passwordFormat"];
+            if (passwordFormat == null)
             {
-                temp_format = "Hashed";
+                passwordFormat = "Hashed";
             }
 
-            switch (temp_format)
+            switch (passwordFormat)
             {
                 case "Hashed":
                     pPasswordFormat = MembershipPasswordFormat.Hashed;
@@ -117,9 +117,7 @@ namespace posttracker.Classes
         public string EncryptPassword(string password)
         {
             var bytes = Encoding.Unicode.GetBytes(password);
-            var ret = EncryptPassword(bytes);
-            var str = Encoding.Unicode.GetString(ret);
-            return str;
+            return Encoding.Unicode.GetString(EncryptPassword(bytes));
         }
 
         private static string Encrypt(string plaintextValue)
@@ -134,8 +132,8 @@ namespace posttracker.Classes
             try
             {
                 string[] purposes = { "Private message", "Recipient: API" };
-                var decyphered1Bytes = MachineKey.Unprotect(Encoding.Unicode.GetBytes(encryptedValue), purposes);
-                return Encoding.Unicode.GetString(decyphered1Bytes);
+                var decypheredBytes = MachineKey.Unprotect(Encoding.Unicode.GetBytes(encryptedValue), purposes);
+                return Encoding.Unicode.GetString(decypheredBytes);
             }
             catch
             {
@@ -150,14 +148,12 @@ namespace posttracker.Classes
 
         public override bool DeleteUser(string name, bool deleteAllRelatedData)
         {
-            var res = reg.DeleteUser(name, deleteAllRelatedData);
-            return res;
+            return reg.DeleteUser(name, deleteAllRelatedData);
         }
 
         public override bool ValidateUser(string name, string password)
         {
-            var res = reg.ValidateUser(name, EncryptPassword(password));
-            return res;
+            return reg.ValidateUser(name, EncryptPassword(password));
         }
 
         public override MembershipUser GetUser(object providerUserKey, bool updateLastActivityDate)
@@ -199,8 +195,7 @@ namespace posttracker.Classes
         {
             var onlineSpan = new TimeSpan(0, System.Web.Security.Membership.UserIsOnlineTimeWindow, 0);
             var timeFrom = System.DateTime.Now.Subtract(onlineSpan);
-            var usersOnline = reg.GetNumberOfUsersOnline(timeFrom);
-            return usersOnline;
+            return reg.GetNumberOfUsersOnline(timeFrom);
         }
 
         public override string ResetPassword(string name, string answer)

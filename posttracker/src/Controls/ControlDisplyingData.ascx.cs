@@ -12,17 +12,17 @@ namespace posttracker.Controls
         }
         protected void TextBox1_TextChanged(object sender, EventArgs e)
         {
-            var number = new Loader();
-            Product one = null;
-            int trackNumber;
-            if (TextBox1.Text != "" && int.TryParse(TextBox1.Text, out trackNumber))
+            var loader = new Loader();
+            Product product = null;
+            int trackId;
+            if (TextBox1.Text != "" && int.TryParse(TextBox1.Text, out trackId))
             {
-                one = number.getData(trackNumber);
+                product = loader.getData(trackId);
             }
-            if (one != null)
+            if (product != null)
             {
                 var list = new List<Product>();
-                list.Add(one);
+                list.Add(product);
                 MyGrid.DataSource = list;
                 MyGrid.DataBind();
             }
